@@ -4,8 +4,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Net;
-using Microsoft.Xna.Framework.Storage;
 
 namespace OverscanSniperHD
 {
@@ -68,10 +66,10 @@ namespace OverscanSniperHD
             Content.RootDirectory = "Content";
             Components.Add(new GamerServicesComponent(this));
 
-            // The back buffer is asked for at 1920 by 1280. Drawing uses backgroundRectangle,
+            // The back buffer is asked for at 1920 by 1080. Drawing uses backgroundRectangle,
             // which is taken from the start screen texture's size, not from these values.
             graphics.PreferredBackBufferWidth = 1920;
-            graphics.PreferredBackBufferHeight = 1280;
+            graphics.PreferredBackBufferHeight = 1080;
             graphics.IsFullScreen = true;
         }
 
@@ -574,7 +572,7 @@ namespace OverscanSniperHD
         {
             GraphicsDevice.Clear(Color.Black);
 
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             if (state == GameState.GetPlayerInput)
             {

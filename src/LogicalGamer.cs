@@ -4,19 +4,6 @@ using Microsoft.Xna.Framework;
 namespace OverscanSniperHD
 {
     /// <summary>
-    /// Enum describes the logical gamer index.
-    /// </summary>
-    public enum LogicalGamerIndex
-    {
-        One,
-        Two,
-        Three,
-        Four
-    }
-
-
-
-    /// <summary>
     /// Helper class for storing state of the multiplayer selection screen.
     /// </summary>
     public static class LogicalGamer
