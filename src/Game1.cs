@@ -704,9 +704,8 @@ namespace OverscanSniperHD
             if ((glassBreakingFrame.TextureIndex < glassTextures.Length) &&
                 (glassBreakingFrame.IsAnimating == true))
             {
-                // The television shows the off texture during the whole shatter. When the shatter
-                // ends, only glassBreakingFrame gets the channel texture back; televisionFrame
-                // keeps the off texture until the next channel change.
+                // The television shows the off texture during the whole shatter, and its channel
+                // again when the shatter ends.
                 televisionFrame.Texture = tvOffTexture;
 
                 glassBreakingFrame.Texture = glassTextures[glassBreakingFrame.TextureIndex];
@@ -725,7 +724,7 @@ namespace OverscanSniperHD
             {
                 glassBreakingFrame.TextureIndex = 0;
 
-                glassBreakingFrame.Texture = channelTextures[channelIndex];
+                televisionFrame.Texture = channelTextures[channelIndex];
                 glassBreakingFrame.IsDoneAnimating = true;
                 glassBreakingFrame.IsAnimating = false;
             }

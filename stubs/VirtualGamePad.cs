@@ -22,9 +22,6 @@ namespace OverscanSniperHD.Tests
         [DllImport(Sdl)]
         private static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
 
-        [DllImport(Sdl)]
-        private static extern int SDL_JoystickDetachVirtual(int deviceIndex);
-
         // SDL's virtual game controller numbers its buttons A, B, X, Y, Back, Guide, Start.
         private static readonly Buttons[] buttonOrder =
         {
@@ -39,7 +36,6 @@ namespace OverscanSniperHD.Tests
             NativeLibrary.SetDllImportResolver(typeof(VirtualGamePad).Assembly, (name, assembly, path) => name == Sdl ? loaded : IntPtr.Zero);
         }
 
-        private readonly int deviceIndex;
         private readonly IntPtr joystick;
 
         /// <summary>
@@ -48,7 +44,7 @@ namespace OverscanSniperHD.Tests
         /// </summary>
         public VirtualGamePad()
         {
-            deviceIndex = SDL_JoystickAttachVirtual(1, 6, 15, 0);
+            int deviceIndex = SDL_JoystickAttachVirtual(1, 6, 15, 0);
             joystick = deviceIndex < 0 ? IntPtr.Zero : SDL_JoystickOpen(deviceIndex);
             if (joystick == IntPtr.Zero)
                 throw new InvalidOperationException("SDL could not attach a virtual game controller.");
@@ -62,11 +58,6 @@ namespace OverscanSniperHD.Tests
         public void Release(Buttons button)
         {
             SDL_JoystickSetVirtualButton(joystick, Array.IndexOf(buttonOrder, button), 0);
-        }
-
-        public void Detach()
-        {
-            SDL_JoystickDetachVirtual(deviceIndex);
         }
     }
 }

@@ -1,11 +1,14 @@
 using System;
+using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -43,7 +46,8 @@ namespace OverscanSniperHD.Tests
                         Guide.IsVisible = false;
                         for (int i = 0; i < 4; i++)
                             Gamer.SignedInGamers[(PlayerIndex)i] = null;
-                        using (var game = new Game1())
+                        var game = new Game1();
+                        try
                         {
                             var attached = new VirtualGamePad[pads];
                             for (int i = 0; i < pads; i++)
@@ -54,6 +58,16 @@ namespace OverscanSniperHD.Tests
                             if (driver.Failure != null)
                                 ExceptionDispatchInfo.Capture(driver.Failure).Throw();
                             Assert.True(driver.Finished != quits, quits ? "the game did not quit" : "the game stopped before the script ended");
+                        }
+                        finally
+                        {
+                            game.Dispose();
+                            // A disposed game leaves MonoGame's sound marked as started though it
+                            // is shut down, and its GL context queued for deletion on a display
+                            // that is gone: the next game in this process would fail on both.
+                            var soundState = typeof(SoundEffect).GetField("_systemState", BindingFlags.Static | BindingFlags.NonPublic);
+                            soundState.SetValue(null, Enum.ToObject(soundState.FieldType, 0));
+                            ((IList)typeof(GraphicsDevice).GetField("_disposeContexts", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
                         }
                     }
                     catch (Exception e)
@@ -71,9 +85,12 @@ namespace OverscanSniperHD.Tests
         // A press in the first updates can be lost while the window takes focus.
         private static IEnumerable<object> Start(VirtualGamePad[] pads, IEnumerable<object> script)
         {
-            yield return Until(() => pads.Length == 0 || GamePad.GetState((PlayerIndex)(pads.Length - 1)).IsConnected);
-            for (int i = 0; i < 10; i++)
-                yield return null;
+            if (pads.Length > 0)
+            {
+                yield return Until(() => GamePad.GetState((PlayerIndex)(pads.Length - 1)).IsConnected);
+                for (int i = 0; i < 10; i++)
+                    yield return null;
+            }
             yield return script;
         }
 
@@ -103,6 +120,20 @@ namespace OverscanSniperHD.Tests
         {
             pad.Press(button);
             return Until(() => GamePad.GetState((PlayerIndex)index).IsButtonDown(button));
+        }
+
+        /// <summary>Takes control with A on the first pad, as a player does on the start screen.</summary>
+        public static IEnumerable<object> Enter(Game1 game, VirtualGamePad pad)
+        {
+            yield return Tap(pad, 0, Buttons.A);
+            Assert.Equal(Game1.GameState.MainGame, State(game));
+        }
+
+        /// <summary>Whether a cue of this name is playing; a cue plays on for a while after it starts.</summary>
+        public static bool Playing(string cue)
+        {
+            var audio = (AudioEngine)typeof(Game1).GetField("audio", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            return Field<List<Cue>>(audio, "ActiveCues").Exists(c => c.Name == cue);
         }
 
         public static T Field<T>(object target, string name)

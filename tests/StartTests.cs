@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
@@ -22,7 +21,7 @@ namespace OverscanSniperHD.Tests
             Assert.Equal(1080, game.GraphicsDevice.PresentationParameters.BackBufferHeight);
             Assert.Equal(225, Harness.Field<Texture2D[]>(game, "breakGlassTextures").Length);
             Assert.NotNull(Harness.Field<Texture2D>(game, "tvOffTexture"));
-            Assert.NotNull(typeof(Game1).GetField("OverscanSniperSoundbank", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null));
+            Assert.True(Harness.Playing("soundGameLoaded"));
             Assert.Equal(Game1.GameState.GetPlayerInput, Harness.State(game));
 
             // The button starts at 255 and falls by 5 an update to 55, then climbs back.
