@@ -476,12 +476,12 @@ namespace OverscanSniperHD
 
                     for (int i = 0; i < 4; i++)
                     {
-                        // A, B or Y on the upsell screen all lead toward a purchase. X backs out
+                        // A, X or Y on the upsell screen all lead toward a purchase. B backs out
                         // to the main game.
                         if ( ((IsAcceptablePad(i) == true) && ((myGamePadStates[0, i].Buttons.A == ButtonState.Pressed) &&
                             (myGamePadStates[1, i].Buttons.A == ButtonState.Released))) ||
-                            ((IsAcceptablePad(i) == true) && ((myGamePadStates[0, i].Buttons.B == ButtonState.Pressed) &&
-                               (myGamePadStates[1, i].Buttons.B == ButtonState.Released))) ||
+                            ((IsAcceptablePad(i) == true) && ((myGamePadStates[0, i].Buttons.X == ButtonState.Pressed) &&
+                               (myGamePadStates[1, i].Buttons.X == ButtonState.Released))) ||
                                ((IsAcceptablePad(i) == true) && ((myGamePadStates[0, i].Buttons.Y == ButtonState.Pressed) &&
                                (myGamePadStates[1, i].Buttons.Y == ButtonState.Released))) )
                                {
@@ -502,8 +502,8 @@ namespace OverscanSniperHD
 
                         if (IsAcceptablePad(i) == true)
                         {
-                            if ((myGamePadStates[0, i].Buttons.X == ButtonState.Pressed) &&
-                                (myGamePadStates[1, i].Buttons.X == ButtonState.Released))
+                            if ((myGamePadStates[0, i].Buttons.B == ButtonState.Pressed) &&
+                                (myGamePadStates[1, i].Buttons.B == ButtonState.Released))
                             {
                                 GUIdismissed = false;
                                 state = GameState.MainGame;
