@@ -2,8 +2,6 @@
 // serves. Sign-in and billing are not rebuilt: the game is unpaid (trial) and nobody is signed in
 // unless a test's own call says otherwise. ShowMarketplace and ShowSignIn only open the Guide; they
 // sell or sign in nothing, and only a test's own call closes the Guide again.
-using Microsoft.Xna.Framework;
-
 namespace Microsoft.Xna.Framework.GamerServices
 {
     public class GamerServicesComponent : GameComponent
