@@ -122,11 +122,17 @@ namespace OverscanSniperHD.Tests
             return Until(() => GamePad.GetState((PlayerIndex)index).IsButtonDown(button));
         }
 
+        /// <summary>Taps a button on the first pad, and the game is to be in the given state after.</summary>
+        public static IEnumerable<object> Press(Game1 game, VirtualGamePad pad, Buttons button, Game1.GameState expected)
+        {
+            yield return Tap(pad, 0, button);
+            Assert.Equal(expected, State(game));
+        }
+
         /// <summary>Takes control with A on the first pad, as a player does on the start screen.</summary>
         public static IEnumerable<object> Enter(Game1 game, VirtualGamePad pad)
         {
-            yield return Tap(pad, 0, Buttons.A);
-            Assert.Equal(Game1.GameState.MainGame, State(game));
+            return Press(game, pad, Buttons.A, Game1.GameState.MainGame);
         }
 
         /// <summary>Whether a cue of this name is playing; a cue plays on for a while after it starts.</summary>

@@ -141,16 +141,13 @@ namespace OverscanSniperHD.Tests
             Assert.True(Harness.Playing("soundHelp"));
             Assert.Equal(Game1.GameState.Help, Harness.State(game));
             pad.Release(Buttons.B);
-            yield return Harness.Tap(pad, 0, Buttons.A);
-            Assert.Equal(Game1.GameState.MainGame, Harness.State(game));
+            yield return Harness.Press(game, pad, Buttons.A, Game1.GameState.MainGame);
 
             // With the overlay down, leaving help fades it back in.
             yield return Harness.Tap(pad, 0, Buttons.Start);
             yield return Harness.Until(() => !Harness.Field<bool>(game, "GUIisUp"));
-            yield return Harness.Tap(pad, 0, Buttons.B);
-            Assert.Equal(Game1.GameState.Help, Harness.State(game));
-            yield return Harness.Tap(pad, 0, Buttons.B);
-            Assert.Equal(Game1.GameState.MainGame, Harness.State(game));
+            yield return Harness.Press(game, pad, Buttons.B, Game1.GameState.Help);
+            yield return Harness.Press(game, pad, Buttons.B, Game1.GameState.MainGame);
             yield return Harness.Until(() => Harness.Field<bool>(game, "GUIisUp"));
             Assert.Equal(255, Harness.Field<GameObject>(game, "mainGUIObj").alpha);
         }
@@ -164,10 +161,8 @@ namespace OverscanSniperHD.Tests
         private static IEnumerable<object> Exit(Game1 game, VirtualGamePad pad)
         {
             yield return Harness.Enter(game, pad);
-            yield return Harness.Tap(pad, 0, Buttons.Back);
-            Assert.Equal(Game1.GameState.ExitGame, Harness.State(game));
-            yield return Harness.Tap(pad, 0, Buttons.B);
-            Assert.Equal(Game1.GameState.MainGame, Harness.State(game));
+            yield return Harness.Press(game, pad, Buttons.Back, Game1.GameState.ExitGame);
+            yield return Harness.Press(game, pad, Buttons.B, Game1.GameState.MainGame);
             yield return Harness.Tap(pad, 0, Buttons.Back);
             yield return Harness.Hold(pad, 0, Buttons.A);
             yield return Harness.Until(() => false);

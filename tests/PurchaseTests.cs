@@ -15,12 +15,6 @@ namespace OverscanSniperHD.Tests
             Gamer.SignedInGamers[PlayerIndex.One] = gamer;
         }
 
-        private static IEnumerable<object> Press(Game1 game, VirtualGamePad pad, Buttons button, Game1.GameState expected)
-        {
-            yield return Harness.Tap(pad, 0, button);
-            Assert.Equal(expected, Harness.State(game));
-        }
-
         [Fact]
         public void YInTheTrialOpensTheUpsellScreen()
         {
@@ -35,18 +29,18 @@ namespace OverscanSniperHD.Tests
             Assert.Equal(Game1.GameState.Upsell, Harness.State(game));
             Assert.False(Harness.Field<AnimatingFrame>(game, "glassBreakingFrame").IsAnimating);
             pad.Release(Buttons.Y);
-            yield return Press(game, pad, Buttons.B, Game1.GameState.MainGame);
+            yield return Harness.Press(game, pad, Buttons.B, Game1.GameState.MainGame);
 
             // Nobody signed in: no purchase power.
-            yield return Press(game, pad, Buttons.Y, Game1.GameState.Upsell);
-            yield return Press(game, pad, Buttons.A, Game1.GameState.NoPurchasePowerInGame);
+            yield return Harness.Press(game, pad, Buttons.Y, Game1.GameState.Upsell);
+            yield return Harness.Press(game, pad, Buttons.A, Game1.GameState.NoPurchasePowerInGame);
             Assert.False(Guide.IsVisible);
 
             // A gamer who may buy: the marketplace, and back to the game.
-            yield return Press(game, pad, Buttons.B, Game1.GameState.MainGame);
+            yield return Harness.Press(game, pad, Buttons.B, Game1.GameState.MainGame);
             SignIn(true);
-            yield return Press(game, pad, Buttons.Y, Game1.GameState.Upsell);
-            yield return Press(game, pad, Buttons.X, Game1.GameState.MainGame);
+            yield return Harness.Press(game, pad, Buttons.Y, Game1.GameState.Upsell);
+            yield return Harness.Press(game, pad, Buttons.X, Game1.GameState.MainGame);
             Assert.True(Guide.IsVisible);
         }
 
@@ -64,37 +58,37 @@ namespace OverscanSniperHD.Tests
             // From the main game, with the overlay down: the marketplace, and the overlay comes back.
             yield return Harness.Tap(pad, 0, Buttons.Start);
             yield return Harness.Until(() => !Harness.Field<bool>(game, "GUIisUp"));
-            yield return Press(game, pad, Buttons.X, Game1.GameState.MainGame);
+            yield return Harness.Press(game, pad, Buttons.X, Game1.GameState.MainGame);
             Assert.True(Guide.IsVisible);
             yield return Harness.Until(() => Harness.Field<bool>(game, "GUIisUp"));
 
             Guide.IsVisible = false;
-            yield return Press(game, pad, Buttons.B, Game1.GameState.Help);
-            yield return Press(game, pad, Buttons.X, Game1.GameState.MainGame);
+            yield return Harness.Press(game, pad, Buttons.B, Game1.GameState.Help);
+            yield return Harness.Press(game, pad, Buttons.X, Game1.GameState.MainGame);
             Assert.True(Guide.IsVisible);
 
             Guide.IsVisible = false;
-            yield return Press(game, pad, Buttons.Back, Game1.GameState.ExitGame);
-            yield return Press(game, pad, Buttons.X, Game1.GameState.ExitGame);
+            yield return Harness.Press(game, pad, Buttons.Back, Game1.GameState.ExitGame);
+            yield return Harness.Press(game, pad, Buttons.X, Game1.GameState.ExitGame);
             Assert.True(Guide.IsVisible);
 
             // Nobody signed in, or a gamer who may not buy: no purchase power, from each screen.
             Guide.IsVisible = false;
             Gamer.SignedInGamers[PlayerIndex.One] = null;
-            yield return Press(game, pad, Buttons.X, Game1.GameState.NoPurchasePowerInGame);
-            yield return Press(game, pad, Buttons.B, Game1.GameState.MainGame);
-            yield return Press(game, pad, Buttons.X, Game1.GameState.NoPurchasePowerInGame);
-            yield return Press(game, pad, Buttons.B, Game1.GameState.MainGame);
+            yield return Harness.Press(game, pad, Buttons.X, Game1.GameState.NoPurchasePowerInGame);
+            yield return Harness.Press(game, pad, Buttons.B, Game1.GameState.MainGame);
+            yield return Harness.Press(game, pad, Buttons.X, Game1.GameState.NoPurchasePowerInGame);
+            yield return Harness.Press(game, pad, Buttons.B, Game1.GameState.MainGame);
             SignIn(false);
-            yield return Press(game, pad, Buttons.B, Game1.GameState.Help);
-            yield return Press(game, pad, Buttons.X, Game1.GameState.NoPurchasePowerInGame);
+            yield return Harness.Press(game, pad, Buttons.B, Game1.GameState.Help);
+            yield return Harness.Press(game, pad, Buttons.X, Game1.GameState.NoPurchasePowerInGame);
             Assert.False(Guide.IsVisible);
 
             // The full version has nothing to buy.
             Guide.IsTrialMode = false;
             SignIn(true);
-            yield return Press(game, pad, Buttons.B, Game1.GameState.MainGame);
-            yield return Press(game, pad, Buttons.X, Game1.GameState.MainGame);
+            yield return Harness.Press(game, pad, Buttons.B, Game1.GameState.MainGame);
+            yield return Harness.Press(game, pad, Buttons.X, Game1.GameState.MainGame);
             Assert.False(Guide.IsVisible);
         }
 
@@ -109,15 +103,15 @@ namespace OverscanSniperHD.Tests
             yield return Harness.Enter(game, pad);
 
             // Nobody signed in: the sign-in prompt opens and the game returns at once.
-            yield return Press(game, pad, Buttons.X, Game1.GameState.NoPurchasePowerInGame);
-            yield return Press(game, pad, Buttons.A, Game1.GameState.MainGame);
+            yield return Harness.Press(game, pad, Buttons.X, Game1.GameState.NoPurchasePowerInGame);
+            yield return Harness.Press(game, pad, Buttons.A, Game1.GameState.MainGame);
             Assert.True(Guide.IsVisible);
 
             // A gamer who may buy: the screen waits for the Guide to close, then the marketplace opens.
             Guide.IsVisible = false;
-            yield return Press(game, pad, Buttons.X, Game1.GameState.NoPurchasePowerInGame);
+            yield return Harness.Press(game, pad, Buttons.X, Game1.GameState.NoPurchasePowerInGame);
             SignIn(true);
-            yield return Press(game, pad, Buttons.A, Game1.GameState.NoPurchasePowerInGame);
+            yield return Harness.Press(game, pad, Buttons.A, Game1.GameState.NoPurchasePowerInGame);
             Assert.True(Guide.IsVisible);
             for (int update = 0; update < 10; update++)
                 yield return null;
