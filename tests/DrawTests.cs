@@ -22,7 +22,6 @@ namespace OverscanSniperHD.Tests
             Color room = Texel(game, "backgroundScreenRoom");
             Color dimmed = new Color(room.R * 128 / 255, room.G * 128 / 255, room.B * 128 / 255);
             var corner = new Point(10, 10);
-            var centre = new Point(960, 540);
             yield return Harness.Enter(game, pad);
 
             // Trial: the trial crosshair over the room and television, the trial controls on top.
@@ -33,32 +32,31 @@ namespace OverscanSniperHD.Tests
 
             // Dialogs are centred over the dimmed room; the exit box in the trial over the room as it is.
             yield return Harness.Tap(pad, 0, Buttons.B);
-            frame = Render(game);
-            AssertNear(Texel(game, "helpScreen"), frame, centre);
-            AssertNear(dimmed, frame, corner);
+            AssertDialog(game, "helpScreen", dimmed);
             yield return Harness.Tap(pad, 0, Buttons.X);
-            frame = Render(game);
-            AssertNear(Texel(game, "noPuchasePowerSigninBox"), frame, centre);
-            AssertNear(dimmed, frame, corner);
+            AssertDialog(game, "noPuchasePowerSigninBox", dimmed);
             yield return Harness.Tap(pad, 0, Buttons.B);
             yield return Harness.Tap(pad, 0, Buttons.Y);
-            frame = Render(game);
-            AssertNear(Texel(game, "upsellScreen"), frame, centre);
-            AssertNear(dimmed, frame, corner);
+            AssertDialog(game, "upsellScreen", dimmed);
             yield return Harness.Tap(pad, 0, Buttons.B);
             yield return Harness.Tap(pad, 0, Buttons.Back);
-            frame = Render(game);
-            AssertNear(Texel(game, "exitBoxTrial"), frame, centre);
-            AssertNear(room, frame, corner);
+            AssertDialog(game, "exitBoxTrial", room);
 
             // The full version: its own crosshair, controls and exit box.
             Guide.IsTrialMode = false;
-            frame = Render(game);
-            AssertNear(Texel(game, "exitBox"), frame, centre);
+            AssertDialog(game, "exitBox", room);
             yield return Harness.Tap(pad, 0, Buttons.B);
             frame = Render(game);
             AssertNear(Over(Texel(game, "backgroundCrosshair"), room), frame, corner);
             AssertNear(Texel(game, "mainGUI"), frame, Harness.Field<GameObject>(game, "mainGUIObj").rectangle.Center);
+        }
+
+        /// <summary>The dialog is drawn in the centre of the screen, over the room as given.</summary>
+        private static void AssertDialog(Game1 game, string dialog, Color room)
+        {
+            var frame = Render(game);
+            AssertNear(Texel(game, dialog), frame, new Point(960, 540));
+            AssertNear(room, frame, new Point(10, 10));
         }
 
         /// <summary>The colour of a placeholder texture, which is flat; the first of an array.</summary>

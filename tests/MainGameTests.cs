@@ -100,6 +100,7 @@ namespace OverscanSniperHD.Tests
             var television = Harness.Field<AnimatingFrame>(game, "televisionFrame");
             var glass = Harness.Field<AnimatingFrame>(game, "glassBreakingFrame");
             var frames = Harness.Field<Texture2D[]>(game, "breakGlassTextures");
+            var off = Harness.Field<Texture2D>(game, "tvOffTexture");
             yield return Harness.Enter(game, pad);
             Assert.Equal(2 * frames[0].Width, glass.Rectangle.Width);
 
@@ -109,7 +110,7 @@ namespace OverscanSniperHD.Tests
             for (int frame = 0; frame < 225; frame++)
             {
                 Assert.Same(frames[frame], glass.Texture);
-                Assert.Same(Harness.Field<Texture2D>(game, "tvOffTexture"), television.Texture);
+                Assert.Same(off, television.Texture);
                 // Y again while the shatter plays starts nothing new.
                 if (frame == 100)
                 {
