@@ -195,8 +195,10 @@ namespace OverscanSniperHD
                 {
                     textureIndex = 0;
                 }
-
-                textureIndex++;
+                else
+                {
+                    textureIndex++;
+                }
             }
         }
 
