@@ -39,14 +39,14 @@ namespace OverscanSniperHD
             objectWidth = referenceRectangle.Width * texture.Width / referenceTexture.Width;
             // Height keeps the texture's own aspect ratio. For example, a 300x150 texture at width
             // 200 gives height 100.
-            objectHeight = texture.Height * (int)objectWidth / texture.Width;
+            objectHeight = texture.Height * objectWidth / texture.Width;
 
             // Centred horizontally on the reference rectangle, with its bottom edge on the
             // reference rectangle's bottom.
-            xOrigin = referenceRectangle.Center.X - (int)(objectWidth / 2);
-            yOrigin = referenceRectangle.Bottom - (int)(objectHeight);
+            xOrigin = referenceRectangle.Center.X - objectWidth / 2;
+            yOrigin = referenceRectangle.Bottom - objectHeight;
 
-            rectangle = new Rectangle(xOrigin, yOrigin, (int)objectWidth, (int)objectHeight);
+            rectangle = new Rectangle(xOrigin, yOrigin, objectWidth, objectHeight);
 
             // Starts fully opaque, so the first Pulse call fades down from 255.
             alpha = 255;
@@ -61,13 +61,13 @@ namespace OverscanSniperHD
             // scale is a percentage applied after proportional sizing, so 50 halves the width.
             // Integer division truncates at each step.
             objectWidth = referenceRectangle.Width * texture.Width / referenceTexture.Width *scale/100;
-            objectHeight = texture.Height * (int)objectWidth / texture.Width;
+            objectHeight = texture.Height * objectWidth / texture.Width;
 
-            xOrigin = referenceRectangle.Center.X - (int)(objectWidth / 2);
+            xOrigin = referenceRectangle.Center.X - objectWidth / 2;
             // Raised by 1.875 object heights above the reference bottom rather than resting on it.
-            yOrigin = (int)(referenceRectangle.Bottom - (int)(objectHeight*1.875f));
+            yOrigin = referenceRectangle.Bottom - (int)(objectHeight*1.875f);
 
-            rectangle = new Rectangle(xOrigin, yOrigin, (int)objectWidth, (int)objectHeight);
+            rectangle = new Rectangle(xOrigin, yOrigin, objectWidth, objectHeight);
         }
 
         /// <summary>
@@ -83,7 +83,7 @@ namespace OverscanSniperHD
             xOrigin = xParentPosition;
             yOrigin = yParentPosition;
 
-            rectangle = new Rectangle(xOrigin, yOrigin, (int)objectWidth, (int)objectHeight);
+            rectangle = new Rectangle(xOrigin, yOrigin, objectWidth, objectHeight);
         }
 
         /// <summary>
@@ -98,7 +98,7 @@ namespace OverscanSniperHD
             xOrigin = xParentPosition;
             yOrigin = yParentPosition;
 
-            rectangle = new Rectangle(xOrigin, yOrigin, (int)objectWidth, (int)objectHeight);
+            rectangle = new Rectangle(xOrigin, yOrigin, objectWidth, objectHeight);
         }
 
         /// <summary>
