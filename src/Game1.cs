@@ -743,7 +743,7 @@ namespace OverscanSniperHD
             if (capabilities.GamePadType == GamePadType.Guitar)
                 return false;
 
-            if (GamePad.GetCapabilities((PlayerIndex)index).GamePadType == GamePadType.AlternateGuitar)
+            if (capabilities.GamePadType == GamePadType.AlternateGuitar)
                 return false;
 
             return true;
